@@ -33,6 +33,7 @@ namespace SilverlightPDF.Web
                 PdfDocument input = PdfReader.Open(Path.Combine(pdfFolder, fileName));
 
                 numberOfPages = input.PageCount;
+                input.Dispose();
 
                 this.ProcessUploadedFile(fileName);
             }
@@ -58,6 +59,7 @@ namespace SilverlightPDF.Web
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.CreateNoWindow = true;
             p.Start();
+            p.Dispose();
         }
 
         private void KillProcess(string processName)
@@ -69,7 +71,6 @@ namespace SilverlightPDF.Web
                 if (currentProcess.ProcessName.StartsWith(processName))
                 {
                     currentProcess.Kill();
-                    break;
                 }
             }
         }
